@@ -4,7 +4,6 @@ using System;
 using System.IO.Ports;
 
 using TEDDataLogger.Util;
-using TEDDataLogger.Exception;
 using TEDDataLogger.Server;
 using TEDDataLogger.Data;
 

@@ -29,7 +29,7 @@ namespace TEDViewer
         private static Point tedLocation = new Point();
         private Thread printThread;
         private static String appPath = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location);
-        private static String PDF_PATH = appPath + "\\" + "TEDFootprints User Manual.pdf";
+        private static String PDF_PATH = Path.Combine(appPath, "TEDFootprints User Manual.pdf");
 
         public MainForm()
         {

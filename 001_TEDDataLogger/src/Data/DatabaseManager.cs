@@ -20,7 +20,7 @@ namespace TEDDataLogger.Data {
         // declare standard data logger location
         static String appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-        private static String DB_PATH = appPath + @"\TED.db";
+        private static String DB_PATH = Path.Combine(appPath, "TED.db");
         private static SQLiteBase db;
 
         public static String MINUTE_AVERAGE_TYPE = "MINUTE_AVERAGE_TYPE";
@@ -84,6 +84,8 @@ namespace TEDDataLogger.Data {
             db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS LP_EVENT_TYPES(NAME TEXT, up1kw REAL, up2kw REAL, up3kw REAL, down1kw REAL,down2kw REAL,down3kw REAL, variation REAL);");
             db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS LP_EVENT_LOG(kw1 REAL, kw2 REAL, kw3 REAL, kw4 REAL, kw5 REAL, count INTEGER, range REAL, diff REAL, type TEXT, tick TEXT);");
             db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS LP_EVENT_HISTORY(name TEXT, kw REAL, tick TEXT, currentrate REAL);");
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS LP_EVENT_HISTORY_1(name TEXT, kw REAL, tick TEXT, currentrate REAL);");
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS LP_EVENT_HISTORY_2(name TEXT, kw REAL, tick TEXT, currentrate REAL);");
             db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS RDU_PROPERTIES(NAME TEXT,VALUE TEXT);");
 
             // MTU 0
@@ -305,25 +307,7 @@ namespace TEDDataLogger.Data {
             ExecuteNonQuery("DELETE FROM LP_EVENT_HISTORY_2 where tick < '" + DateTimeToTickString(lp_secondBreak) + "'");
 
             Logger.Debug("COMPACTING DATABASE");
-            ExecuteNonQuery("VACUUM RDU_SECOND_DATA");
-            ExecuteNonQuery("VACUUM RDU_MINUTE_DATA");
-            ExecuteNonQuery("VACUUM RDU_HOUR_DATA");
-            ExecuteNonQuery("VACUUM RDU_DAY_DATA");
-            ExecuteNonQuery("VACUUM LP_EVENT_HISTORY");
-
-            ExecuteNonQuery("VACUUM RDU_SECOND_DATA_1");
-            ExecuteNonQuery("VACUUM RDU_MINUTE_DATA_1");
-            ExecuteNonQuery("VACUUM RDU_HOUR_DATA_1");
-            ExecuteNonQuery("VACUUM RDU_DAY_DATA_1");
-
-            ExecuteNonQuery("VACUUM RDU_SECOND_DATA_2");
-            ExecuteNonQuery("VACUUM RDU_MINUTE_DATA_2");
-            ExecuteNonQuery("VACUUM RDU_HOUR_DATA_2");
-            ExecuteNonQuery("VACUUM RDU_DAY_DATA_2");
-
-
-            Logger.Debug("VACUUM OLD PROPERTIES");
-            ExecuteNonQuery("VACUUM RDU_PROPERTIES");
+            ExecuteNonQuery("VACUUM");
 
         }
 

@@ -24,7 +24,7 @@ namespace TEDDataLogger.Server
         }
 
         static string appPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-        static string DB_PATH = appPath + "\\" + "TED.db";
+        static string DB_PATH = Path.Combine(appPath, "TED.db");
         private static object someEventLock = new object();
         
 
@@ -35,7 +35,7 @@ namespace TEDDataLogger.Server
             ICollection jColl = nvc.Keys;
 
             String theTimeStamp = DatabaseManager.DateTimeToTickString(DateTime.Now);
-            String destinationDatabase = appPath + "\\" + theTimeStamp + ".TED.db";
+            String destinationDatabase = Path.Combine(appPath, theTimeStamp + ".TED.db");
 
 
 
@@ -56,7 +56,7 @@ namespace TEDDataLogger.Server
                 sql += " AND tick >='" + start + "'";
             }
 
-            if (endStr == null)
+            if (endStr == "")
             {
                 //only one day in the query, build time window
                 DateTime vdate = DateTime.Parse(startStr, format, DateTimeStyles.AssumeLocal);

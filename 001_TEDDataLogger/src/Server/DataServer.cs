@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using TEDDataLogger.Util;
 using TEDDataLogger.Data;
-using TEDDataLogger.Exception;
 
 namespace TEDDataLogger.Server
 {
@@ -93,7 +92,7 @@ namespace TEDDataLogger.Server
                         Logger.Debug("sRequest: " + sRequest);
 
                         // Order matters. The checks are substring matches, and the first match
-                        // wins.
+                        // wins, so /DASHREMOTE is asked before /DASH.
                         if (DashBoardDataRequest.isHandler(sRequest))
                         {
                             DashBoardDataRequest.handleRequest(sRequest, ref mySocket);
@@ -129,14 +128,14 @@ namespace TEDDataLogger.Server
                                             LoadProfileDataRequest.handleRequest(sRequest, ref mySocket);
                                         }
                                         else
-                                            if (ApplicationRequest.isHandler(sRequest))
+                                            if (RemoteApplicationRequest.isHandler(sRequest))
                                             {
-                                                applicationRequest.handleRequest(sRequest, ref mySocket);
+                                                RemoteApplicationRequest.handleRequest(sRequest, ref mySocket);
                                             }
                                             else
-                                                if (RemoteApplicationRequest.isHandler(sRequest))
+                                                if (ApplicationRequest.isHandler(sRequest))
                                                 {
-                                                    RemoteApplicationRequest.handleRequest(sRequest, ref mySocket);
+                                                    applicationRequest.handleRequest(sRequest, ref mySocket);
                                                 }
                                                 else
                                                     if (TEDFlashObjectRequest.isHandler(sRequest))
@@ -153,6 +152,11 @@ namespace TEDDataLogger.Server
                                                             {
                                                                 DataExportReport.handleRequest(sRequest, ref mySocket);
                                                             }
+                                                            else
+                                                                if (CompactDatabaseRequest.isHandler(sRequest))
+                                                                {
+                                                                    CompactDatabaseRequest.handleRequest(sRequest, ref mySocket);
+                                                                }
                                                             else
                                                                 {
                                                                     UnknownRequest.handleRequest(sRequest, ref mySocket);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using TEDDataLogger.Data;
 using TEDDataLogger.Data.LoadProfile;
-using TEDDataLogger.Exception;
 using TEDDataLogger.Util;
 
 namespace TEDDataLogger.Server

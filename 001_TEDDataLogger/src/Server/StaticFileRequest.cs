@@ -31,7 +31,7 @@ namespace TEDDataLogger.Server
 			
 			Logger.Info("Loading " + fileName);
 			iTotBytes = 0;
-			FileStream fs = new FileStream(appPath + "\\" + fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+			FileStream fs = new FileStream(Path.Combine(appPath, fileName), FileMode.Open, FileAccess.Read, FileShare.Read);
 			
 			BinaryReader reader = new BinaryReader(fs);
 			bytes= new byte[fs.Length];

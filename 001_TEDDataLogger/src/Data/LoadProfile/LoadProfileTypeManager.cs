@@ -1,6 +1,5 @@
 using System;
 using TEDDataLogger.Data;
-using TEDDataLogger.Exception;
 using TEDDataLogger.Util;
 
 namespace TEDDataLogger.Data.LoadProfile
