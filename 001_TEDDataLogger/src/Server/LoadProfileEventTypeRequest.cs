@@ -42,11 +42,13 @@ namespace TEDDataLogger.Server
 				LoadProfileEventType ev = new 
 					LoadProfileEventType(APPLIANCE_NAME,KW1UP,KW2UP,KW3UP,KW1DOWN,KW2DOWN,KW3DOWN,VARIATION);
 				LoadProfileTypeManager.AddEventType(ev);
+				LoadEventStateMonitor.GetInstance().RefreshEventTypes();
 			}
 			if ("DEL_EVENT"==ACTION) 
 			{
 				string GROUP_NAME = GetRequestParameter(h,"NAME");
 				LoadProfileTypeManager.DeleteEventType(GROUP_NAME);
+				LoadEventStateMonitor.GetInstance().RefreshEventTypes();
 			}
 			LoadProfileEventTypeList list = new LoadProfileEventTypeList();
 			for (int i=0;i<list.LoadProfileEvents.Length;i++) 
