@@ -12,7 +12,7 @@ namespace TEDViewer
     /// Starts, stops and asks the logging service. The logger is a program of its own beside the
     /// viewer, run with dotnet, so its process stands in for the Windows service.
     /// </summary>
-    class TEDServiceManager
+    public class TEDServiceManager
     {
         public const String LASTREAD_SETTING = "LastRead";
         private const String LOGGER = "TEDDataLogger.dll";
