@@ -112,15 +112,27 @@ class RDUStandIn
         using (FileStream output = new FileStream(pty, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
         {
             int requests = 0;
+            Action answer = () =>
+            {
+                lock (output)
+                {
+                    if (requests >= answers) return;
+                    double kw = double.Parse(kws[Math.Min(requests, kws.Length - 1)], CultureInfo.InvariantCulture);
+                    requests++;
+                    byte[] frame = Packet(kw);
+                    output.Write(frame, 0, frame.Length);
+                    output.Flush();
+                }
+            };
+            // The logger asks a firmware 8 unit only once, so that unit sends on its own, once a second.
+            if (Arg("firmware", "9") == "8")
+            {
+                new Thread(() => { while (true) { Thread.Sleep(1000); answer(); } }) { IsBackground = true }.Start();
+            }
             int b;
             while ((b = input.ReadByte()) >= 0)
             {
-                if (b != 0xAA || requests >= answers) continue;
-                double kw = double.Parse(kws[Math.Min(requests, kws.Length - 1)], CultureInfo.InvariantCulture);
-                requests++;
-                byte[] frame = Packet(kw);
-                output.Write(frame, 0, frame.Length);
-                output.Flush();
+                if (b == 0xAA) answer();
             }
         }
     }
