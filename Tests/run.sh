@@ -3,7 +3,11 @@
 set -e
 cd "$(dirname "$0")/.."
 stubs/rdu-standin.sh kw=1.5 vrms=120.5 rate=0.1234 dlr=0.18 answers=3 -- \
-  dotnet test Tests/TEDDataLoggerTests -c Release --no-build
+  dotnet test Tests/TEDDataLoggerTests -c Release --no-build --filter "FullyQualifiedName!~D2XX"
+# The start once more, reading the RDU through the D2XX driver stand-in.
+cp bin/FTD2XX.dll Tests/TEDDataLoggerTests/bin/Release/net10.0/
+stubs/rdu-standin.sh kw=1.5 vrms=120.5 rate=0.1234 dlr=0.18 answers=3 -- \
+  env TED_D2XX=1 dotnet test Tests/TEDDataLoggerTests -c Release --no-build --filter "FullyQualifiedName~D2XX"
 # The viewer starts the logger from its own folder, as an install has them.
 viewer=Tests/TEDViewerTests/bin/Release/net48
 cp -rn bin/. $viewer/

@@ -30,6 +30,8 @@ namespace TEDDataLoggerTests
             Port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             SettingsData.GetInstance().UpdateSetting("DataServerPort", Port.ToString());
+            // Tests/run.sh runs the D2XX start test once more with the start's D2XX switch.
+            if (Environment.GetEnvironmentVariable("TED_D2XX") == "1") TEDDeviceManager.USE_VCP_DRIVER = false;
             TEDLoggerInstance.GetInstance().Initialize();
             for (int i = 0; i < 100; i++)
             {

@@ -29,6 +29,13 @@ namespace TEDDataLoggerTests
         }
 
         [Fact]
+        public void D2XXStartReadsTheStandInThroughTheDriver()
+        {
+            Assert.Equal("TEDD2XXDeviceManager", TEDDeviceManager.GetCurrentInstance().GetType().Name);
+            Assert.True(fixture.StartRows.Length >= 3);
+        }
+
+        [Fact]
         public void SettingsAreStoredWithDefaultsAndSurviveAReload()
         {
             Assert.Equal("172800", DatabaseManager.GetInstance().GetProperty("HistorySecondsKeep"));
