@@ -79,11 +79,11 @@ namespace TEDDataLoggerTests
                 Func<String, DateTime, bool> kept = (table, t) => Rows(table + suffix).Any(r => DatabaseManager.TickStringToDateTime((String)r["tick"]) <= t && DatabaseManager.TickStringToDateTime((String)r["tick"]) > t.AddMinutes(-1));
                 Assert.False(kept("RDU_SECOND_DATA", now.AddHours(-2)));
                 Assert.True(kept("RDU_SECOND_DATA", now.AddMinutes(-30)));
-                Assert.False(Rows("RDU_MINUTE_DATA" + suffix).Any(r => DatabaseManager.TickStringToDateTime((String)r["tick"]) < now.AddMinutes(-181)));
+                Assert.DoesNotContain(Rows("RDU_MINUTE_DATA" + suffix), r => DatabaseManager.TickStringToDateTime((String)r["tick"]) < now.AddMinutes(-181));
                 Assert.True(kept("RDU_MINUTE_DATA", now.AddHours(-2)));
-                Assert.False(Rows("RDU_HOUR_DATA" + suffix).Any(r => DatabaseManager.TickStringToDateTime((String)r["tick"]) < now.AddHours(-49)));
+                Assert.DoesNotContain(Rows("RDU_HOUR_DATA" + suffix), r => DatabaseManager.TickStringToDateTime((String)r["tick"]) < now.AddHours(-49));
                 Assert.Contains(Rows("RDU_HOUR_DATA" + suffix), r => DatabaseManager.TickStringToDateTime((String)r["tick"]).Date == now.AddDays(-1).Date);
-                Assert.False(Rows("RDU_DAY_DATA" + suffix).Any(r => DatabaseManager.TickStringToDateTime((String)r["tick"]) < now.AddDays(-11)));
+                Assert.DoesNotContain(Rows("RDU_DAY_DATA" + suffix), r => DatabaseManager.TickStringToDateTime((String)r["tick"]) < now.AddDays(-11));
                 Assert.Contains(Rows("RDU_DAY_DATA" + suffix), r => DatabaseManager.TickStringToDateTime((String)r["tick"]) == now.AddDays(-5).Date);
             }
             Assert.Empty(Rows("LP_EVENT_HISTORY"));
