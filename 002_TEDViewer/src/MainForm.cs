@@ -159,6 +159,7 @@ namespace TEDViewer
             Size size = new Size(width, height);
             
             gfxScreenshot.CopyFromScreen(tedLocation.X + 6, tedLocation.Y + 24, 0, 0, size, CopyPixelOperation.SourceCopy);
+            gfxScreenshot.Dispose();
 
 
             printDoc = new System.Drawing.Printing.PrintDocument();
