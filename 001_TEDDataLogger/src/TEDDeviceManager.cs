@@ -112,9 +112,8 @@ namespace TEDDataLogger
 			int packetStart = -1;
 			int packetEnd = 0;
 			
-			// The scan reads index i+1, so the last buffer byte is compared against the one past
-			// it.
-			for(int i=0; i < INBUFLEN ; i++)
+			// The scan reads index i+1, so it stops one byte before the end of the buffer.
+			for(int i=0; i < INBUFLEN - 1 ; i++)
 			{
 				// Locate the START (DLE) followed by the packet type byte (only power packets are searched, others are ignored)
 				if(packetStart == -1 && m_InBuf[i] == DLE && ( (m_InBuf[i+1] == 4 ))) packetStart = i;

@@ -193,13 +193,13 @@ namespace TEDDataLogger
                 dm.AddSecondData(dt, Math.Round(packet.WattsNow2, 3), Math.Round(packet.WattsNow2 * packet.CurrentRate, 2), Math.Round(packet.VrmsNow2, 1), 2);
 
             }
-            // The reset needs both meter-read day and more than 30 days since the stored low, so
-            // it happens at most once per cycle even though this runs every second all that day.
+            // The reset needs both meter-read day and a stored low from before today, so it
+            // happens once per cycle even though this runs every second all that day.
             if (packet.m_SetupData.MeterReadDay == DateTime.Now.Day)//if today is a new bill cycle, then reset the low MTD Vrms
             {
-                TimeSpan ts = DateTime.Now - LowVrmsMTDDate;
+                TimeSpan ts = DateTime.Now.Date - LowVrmsMTDDate.Date;
 
-                if (ts.TotalDays > 30)
+                if (ts.TotalDays > 0)
                 {
                     LowVrmsMTDValue = 0;
                     LowVrmsMTDDate = DateTime.Now;
@@ -369,19 +369,19 @@ namespace TEDDataLogger
                 {
                     dm.LogAverage(now.AddMinutes(-1), DatabaseManager.MINUTE_AVERAGE_TYPE, 2);
                 }
-                // At the top of the hour the minute average for the previous minute is logged a
-                // second time.
+                // At the top of the hour now minus one minute falls in the previous hour, so that
+                // hour is closed with its last minute.
                 if (now.Minute == 0)
                 {
-                    dm.LogAverage(now.AddMinutes(-1), DatabaseManager.MINUTE_AVERAGE_TYPE, 0);
+                    dm.LogAverage(now.AddMinutes(-1), DatabaseManager.HOUR_AVERAGE_TYPE, 0);
 
                     if (useDualMTU)
                     {
-                        dm.LogAverage(now.AddMinutes(-1), DatabaseManager.MINUTE_AVERAGE_TYPE, 1);
+                        dm.LogAverage(now.AddMinutes(-1), DatabaseManager.HOUR_AVERAGE_TYPE, 1);
                     }
                     if (useDualMTU)
                     {
-                        dm.LogAverage(now.AddMinutes(-1), DatabaseManager.MINUTE_AVERAGE_TYPE, 2);
+                        dm.LogAverage(now.AddMinutes(-1), DatabaseManager.HOUR_AVERAGE_TYPE, 2);
                     }
                 }
 

@@ -80,11 +80,12 @@ namespace TEDDataLogger
         }
 
         /// <summary>
-        /// The finalizer closes the static port, which another live instance may still be using.
+        /// The finalizer closes the static port only for the current instance, as a later
+        /// instance may be using it.
         /// </summary>
         ~TEDVCPDeviceManager()
         {
-            Close();
+            if (TEDDeviceManager.GetCurrentInstance() == this) Close();
         }
 
         /// <summary>
@@ -157,7 +158,7 @@ namespace TEDDataLogger
 
         public bool isOpen()
         {
-            return comPort.IsOpen;
+            return comPort != null && comPort.IsOpen;
         }
 
         // Opens a serial port at 19200 BAUD.

@@ -158,21 +158,31 @@ namespace TEDViewer
             // Take the screenshot from the upper left corner to the bitmap.
             Size size = new Size(width, height);
             
-            gfxScreenshot.CopyFromScreen(tedLocation.X + 6, tedLocation.Y + 24, 0, 0, size, CopyPixelOperation.SourceCopy);
+            gfxScreenshot.CopyFromScreen(tedLocation.X, tedLocation.Y, 0, 0, size, CopyPixelOperation.SourceCopy);
             gfxScreenshot.Dispose();
 
 
             printDoc = new System.Drawing.Printing.PrintDocument();
             printDoc.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(printDoc_PrintPage);
-            printDoc.Print();
+            // An error here, such as no printer installed, would end the program from this thread.
+            try
+            {
+                printDoc.Print();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Printing failed: " + ex.Message, ex);
+                MessageBox.Show("Printing failed: " + ex.Message);
+            }
 
             
         }
         private void printToolStripMenuItem_Click(object sender, EventArgs e)
         {
             
-            // The screen position is read here, on the UI thread, before the worker thread starts.
-            tedLocation = tedBrowser.PointToScreen(tedBrowser.Location);
+            // The browser's top left corner on the screen is read here, on the UI thread, before
+            // the worker thread starts.
+            tedLocation = tedBrowser.PointToScreen(Point.Empty);
             printThread = new Thread(DoPrint);
             // As a background thread, a pending print does not keep the process alive after the
             // form closes.

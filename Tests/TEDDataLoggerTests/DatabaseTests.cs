@@ -23,6 +23,8 @@ namespace TEDDataLoggerTests
         [Fact]
         public void AveragesRollUpPerMTU()
         {
+            // The readings, kW and rates go into the SQL as numbers under a decimal-comma culture.
+            using German german = new German();
             DatabaseManager dm = DatabaseManager.GetInstance();
             DateTime minute = new DateTime(2020, 3, 10, 10, 0, 0);
             for (int mtu = 0; mtu <= 2; mtu++)
@@ -102,6 +104,10 @@ namespace TEDDataLoggerTests
             String text = File.ReadAllText(log);
             Assert.Contains("written at DEBUG", text);
             Assert.DoesNotContain("dropped at ERROR", text);
+            // A log file that cannot be created is not the caller's failure.
+            Logger.SetAppPath("/nonexistent/TEDDataLogger.dll");
+            Logger.Warning("no folder for this log");
+            Logger.SetAppPath(typeof(Logger).Assembly.Location);
         }
     }
 }

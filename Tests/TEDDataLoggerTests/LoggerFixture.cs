@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -60,6 +61,24 @@ namespace TEDDataLoggerTests
             Array.Copy(frame, m_InBuf, frame.Length);
             m_BufPos = frame.Length;
             return ProcReceivedData();
+        }
+    }
+
+    /// <summary>
+    /// Gives this thread a culture whose decimal separator is a comma until disposed.
+    /// </summary>
+    public class German : IDisposable
+    {
+        private CultureInfo culture = CultureInfo.CurrentCulture;
+
+        public German()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        }
+
+        public void Dispose()
+        {
+            CultureInfo.CurrentCulture = culture;
         }
     }
 

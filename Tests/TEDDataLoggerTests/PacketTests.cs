@@ -36,12 +36,35 @@ namespace TEDDataLoggerTests
         }
 
         [Fact]
+        public void RestartedDeviceManagerKeepsItsPortWhenTheOldOneIsCollected()
+        {
+            // No restart for inactivity while this runs.
+            TEDDeviceManager.heartBeatTimer = DateTime.Now.AddHours(1);
+            TEDLoggerInstance.GetInstance().restart();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            TEDDeviceManager manager = TEDDeviceManager.GetCurrentInstance();
+            Assert.True((bool)manager.GetType().GetMethod("isOpen").Invoke(manager, null));
+            TEDDeviceManager.heartBeatTimer = DateTime.Now;
+        }
+
+        [Fact]
         public void SettingsAreStoredWithDefaultsAndSurviveAReload()
         {
             Assert.Equal("172800", DatabaseManager.GetInstance().GetProperty("HistorySecondsKeep"));
             SettingsData.GetInstance().UpdateSetting("KwNowMax", "25");
             SettingsData.ReloadInstance();
             Assert.Equal("25", SettingsData.GetInstance().KWNowMax.Value);
+
+            // A reset to the defaults, as the viewer's menu does it.
+            SettingsData settings = SettingsData.GetInstance();
+            settings.ResetSettings();
+            Assert.Equal("20", settings.GetSetting("KwNowMax").Value);
+            Assert.Equal("6000", settings.GetSetting("CO2MtdMax").Value);
+            Assert.Equal("100", settings.GetSetting("CO2MtdScale").Value);
+            SettingsData.ReloadInstance();
+            SettingsData.GetInstance().UpdateSetting("COMPort", "/dev/ttyUSB0");
+            SettingsData.GetInstance().UpdateSetting("DataServerPort", fixture.Port.ToString());
             TEDLoggerInstance.GetInstance().settingsData = SettingsData.GetInstance();
         }
 
@@ -70,6 +93,44 @@ namespace TEDDataLoggerTests
             Assert.Contains("<CurrentRate>0.1150</CurrentRate>", Body(fixture.Port, "/DashboardData"));
             Feeder.Feed(Reading(1.5, 120.5, 0.1234));
             Assert.Equal(9, EnergyPacket.FIRMWARE);
+        }
+
+        [Fact]
+        public void LedFlagsSignedDollarPeaksAndHistoryDaysAreDecoded()
+        {
+            byte[] p = NewPacket(9);
+            Put16(p, 150, -1.25 * 100);  // today's dollar peak
+            Put16(p, 154, -3.5 * 100);   // month-to-date dollar peak
+            p[178] = (25 << 3) | 2;      // history record 0: day 25, YearHigh 2
+            p[261] = 0x10;               // red LED only
+            Put16(p, 278, 1234);
+            Assert.True(Feeder.Feed(Frame(p)));
+            String dashboard = Body(fixture.Port, "/DashboardData");
+            Assert.Contains("<DlrPeakTdy>-1.25</DlrPeakTdy>", dashboard);
+            Assert.Contains("<DlrPeakMtd>-3.50</DlrPeakMtd>", dashboard);
+            Assert.Contains("<LEDStatus>RED</LEDStatus>", dashboard);
+            Assert.Equal(25, Feeder.m_EnergyPacket.m_HistData.Mnth[0].Day);
+            Assert.Equal(2, Feeder.m_EnergyPacket.m_HistData.Mnth[0].YearHigh);
+            Assert.Equal("1.13", XMLObject.formatCurrency(1.13));
+        }
+
+        [Fact]
+        public void MeterReadDayStartsANewMonthlyLowVoltage()
+        {
+            TEDLoggerInstance logger = TEDLoggerInstance.GetInstance();
+            logger.LowVrmsMTDValue = 100;
+            logger.LowVrmsMTDDate = DateTime.Now.AddDays(-10);
+            byte[] p = NewPacket(9);
+            p[106] = (byte)DateTime.Now.Day;
+            Put16(p, 249, 1 * 100);
+            Put16(p, 253, 121 * 10);
+            Put16(p, 278, 1234);
+            Feeder.Feed(Frame(p));
+            Assert.Equal(121, logger.LowVrmsMTDValue);
+            // Once a low of the new cycle is stored, the rest of the day keeps it.
+            logger.LowVrmsMTDValue = 110;
+            Feeder.Feed(Frame(p));
+            Assert.Equal(110, logger.LowVrmsMTDValue);
         }
 
         [Fact]
@@ -102,6 +163,10 @@ namespace TEDDataLoggerTests
             Put16(shortPacket, 249, 5.55 * 100);
             Feeder.Feed(Frame(shortPacket));
             Assert.DoesNotContain(Rows("RDU_SECOND_DATA"), r => (float)r["kw"] == 5.55f);
+            // A full input buffer whose last byte is a DLE holds no packet.
+            byte[] full = new byte[1000];
+            full[999] = 0x10;
+            Assert.False(Feeder.Feed(full));
         }
 
         private static float Rate(int plan, bool seasons, DateTime when, double kwhMtd, short numRates, short[] rates, short[] ranges)
@@ -161,6 +226,8 @@ namespace TEDDataLoggerTests
         [Fact]
         public void LoadStepMatchingAnApplianceIsRecordedAndARateChangeClosesIt()
         {
+            // The readings, kW and rates go into the SQL as numbers under a decimal-comma culture.
+            using German german = new German();
             Body(fixture.Port, "/LoadProfileEventType?ACTION=SAVE_EVENT&APPLIANCE_NAME=Heater&KW1UP=60&KW2UP=0&KW3UP=0&KW1DOWN=60&KW2DOWN=0&KW3DOWN=0&VARIATION=10");
             for (int i = 0; i < 6; i++) Feeder.Feed(Reading(0.5, 120, 0.1234));
             for (int i = 0; i < 4; i++) Feeder.Feed(Reading(60.5, 120, 0.1234));

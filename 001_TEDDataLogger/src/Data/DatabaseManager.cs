@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -130,21 +131,23 @@ namespace TEDDataLogger.Data {
             // Milliseconds are cut so every stored tick falls on a whole second, e.g. 12:00:05.730
             // is stored as 12:00:05.000.
             time = time.AddMilliseconds(-1 * time.Millisecond);
+            // Values are joined into the SQL text in the invariant form, so a culture with a
+            // decimal comma cannot split one value into two.
+            String values = String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", kw, dlr, vrms);
             try {
                 // Only MTU numbers 0, 1 and 2 are written; any other number logs the message above
                 // and stores nothing.
                 if (MTU_NO == 0) {
-                    // Values are joined into the SQL text through their default string form.
                     ExecuteQuery("INSERT INTO RDU_SECOND_DATA" + "(tick, kw, dlr, vrms) values ('" + DateTimeToTickString(time) +
-                                    "', " + kw + ", " + dlr + ", " + vrms + ");");
+                                    "', " + values + ");");
                 }
                 if (MTU_NO == 1) {
                     ExecuteQuery("INSERT INTO RDU_SECOND_DATA_1" + "(tick, kw, dlr, vrms) values ('" + DateTimeToTickString(time) +
-                                    "', " + kw + ", " + dlr + ", " + vrms + ");");
+                                    "', " + values + ");");
                 }
                 if (MTU_NO == 2) {
                     ExecuteQuery("INSERT INTO RDU_SECOND_DATA_2" + "(tick, kw, dlr, vrms) values ('" + DateTimeToTickString(time) +
-                                    "', " + kw + ", " + dlr + ", " + vrms + ");");
+                                    "', " + values + ");");
                 }
             } catch (Exception e) {
                 Logger.Error("Exception logging data", e);
@@ -252,7 +255,7 @@ namespace TEDDataLogger.Data {
                 ExecuteQuery("DELETE FROM " + GetDestTable(averageType, MTU_NO) + " WHERE tick = '" + tickLow + "';");
                 ExecuteQuery("INSERT INTO " + GetDestTable(averageType, MTU_NO) +
                         " (tick, kw, dlr, vrms) values ('" + tickLow +
-                        "', " + kwAvg + ", " + dlrAvg + ", " + vrmsAvg + ");");
+                        "', " + String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", kwAvg, dlrAvg, vrmsAvg) + ");");
             } catch (Exception e) {
                 Logger.Error("Exception caught", e);
             }
@@ -406,7 +409,7 @@ namespace TEDDataLogger.Data {
             int isMTD = 0;
             if (peak.isMTD) isMTD = 1;
             ExecuteNonQuery("INSERT INTO RDU_PEAK_DATA(NAME,VALUE,PEAKDATE,ISMTD) VALUES ('" +
-                         EscapeSql(peak.name) + "', " + peak.value + ", '" + DatabaseManager.DateTimeToTickString(peak.date) +
+                         EscapeSql(peak.name) + "', " + peak.value.ToString(CultureInfo.InvariantCulture) + ", '" + DatabaseManager.DateTimeToTickString(peak.date) +
                          "', " + isMTD + ");");
         }
 

@@ -25,8 +25,8 @@ namespace TEDDataLogger.Data {
         public static byte FLAG_BUZZON = 0x02;     // returns true if the buzzer is on
         public static byte FLAG_GREENLED = 0x04;   // returns true if green led is on
         public static byte FLAG_YELLOWLED = 0x08;  // returns true if yellow led is on
-        public static byte FLAG_REDLED = 0x16;     // returns true if red led is on
-        public static byte FLAG_LEDTEST = 50;      // returns true if the led test is in progress
+        public static byte FLAG_REDLED = 0x10;     // returns true if red led is on
+        public static byte FLAG_LEDTEST = 0x20;    // returns true if the led test is in progress
 
 
         [XmlElement(ElementName = "SetupData")]

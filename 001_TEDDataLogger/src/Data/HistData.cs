@@ -24,11 +24,11 @@ namespace TEDDataLogger.Data {
                 int start = idx + i * len;
                 HistoryData hist = new HistoryData();
                 // Byte 0: month in the low nibble, YearLow in the high nibble. Byte 1: YearHigh in
-                // bits 0-2, Day in bits 5-7. Bits 3-4 are not read.
+                // bits 0-2, Day in bits 3-7.
                 hist.Month = (byte)(packet[start] & 0x0F);
                 hist.YearLow = (byte)(packet[start] >> 4);
                 hist.YearHigh = (byte)(packet[start + 1] & 0x07);
-                hist.Day = (byte)(packet[start + 1] >> 5);
+                hist.Day = (byte)(packet[start + 1] >> 3);
                 hist.KwH = BitConverter.ToInt16(packet, start + 2);
                 hist.Dlr = (double)BitConverter.ToInt16(packet, start + 4) / 10d;
 

@@ -35,7 +35,8 @@ namespace TEDDataLogger.Data {
             int idx;
 
             idx = 134;
-            // 16-bit values in this section are unsigned, e.g. 1205 gives 120.5 V.
+            // 16-bit values in this section are unsigned, e.g. 1205 gives 120.5 V, except the two
+            // dollar peaks, which are signed so that net generation reads negative.
             LoVrmsTdy = (packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 10.0;
             idx += 2;
             LoVtimTdy = (UInt16)(packet[idx] + (UInt16)(packet[idx + 1] * 256));
@@ -66,11 +67,11 @@ namespace TEDDataLogger.Data {
             idx += 1;
             KwPeakTdy = (packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 100.0;
             idx += 2;
-            DlrPeakTdy = (packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 100.0;
+            DlrPeakTdy = (Int16)(packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 100.0;
             idx += 2;
             KwPeakMtd = (UInt16)(packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 100.0;
             idx += 2;
-            DlrPeakMtd = (packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 100.0;
+            DlrPeakMtd = (Int16)(packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 100.0;
             idx += 2;
 
             UInt32 tmp = (UInt32)(packet[idx] + (UInt32)(packet[idx + 1] * 256) + (UInt32)(packet[idx + 2] * 256 * 256) + (UInt32)(packet[idx + 3] * 65536 * 256));

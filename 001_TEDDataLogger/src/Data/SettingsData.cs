@@ -174,8 +174,8 @@ namespace TEDDataLogger.Data
       CO2NowScale = new SettingsNameValue("CO2NowScale", "5");
       CO2TdyMax = new SettingsNameValue("CO2TdyMax", "500");
       CO2TdyScale = new SettingsNameValue("CO2TdyScale", "10");
-      CO2MtdMax = new SettingsNameValue("CO2MtdMax", "100");
-      CO2MtdScale = new SettingsNameValue("CO2MtdScale", "6000");
+      CO2MtdMax = new SettingsNameValue("CO2MtdMax", "6000");
+      CO2MtdScale = new SettingsNameValue("CO2MtdScale", "100");
       CO2ProjMax = new SettingsNameValue("CO2ProjMax", "6000");
       CO2ProjScale = new SettingsNameValue("CO2ProjScale", "200");
       CO2AvgMax = new SettingsNameValue("CO2AvgMax", "50");
@@ -316,9 +316,10 @@ namespace TEDDataLogger.Data
       string query = "DELETE FROM RDU_PROPERTIES;";
       dbm.ExecuteQuery(query);
 
-      // InitializeData replaces the field objects. The table is not rebuilt here, so SaveSettings
-      // saves whatever objects the table holds.
+      // InitializeData replaces the field objects, so the table is mapped again before
+      // SaveSettings saves the objects it holds.
       InitializeData();
+      MapHashtable();
 
       SaveSettings();
     }
@@ -376,7 +377,7 @@ namespace TEDDataLogger.Data
       SettingsNameValue nameValue = (SettingsNameValue)SettingsTable[name.ToUpper()];
       bool updated = nameValue.updateValue(value);
       Logger.Debug(name + " is Changed = " + updated);
-      if ( name == "DEBUGLEVEL" )
+      if ( name.ToUpper() == "DEBUGLEVEL" )
       {
         Logger.ChangeLoggingLevel(value);
       }

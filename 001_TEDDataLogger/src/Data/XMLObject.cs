@@ -12,8 +12,9 @@ namespace TEDDataLogger.Data
 
 		public static string formatDecimal(double decValue)
 		{
-			// Rounds up to two decimals, e.g. 1.231 becomes 1.24.
-			decValue = Math.Ceiling(decValue * 100) / 100;
+			// Rounds up to two decimals, e.g. 1.231 becomes 1.24. The cents are first rounded to
+			// six places, so 1.1 (110.00000000000001 cents) stays 1.10.
+			decValue = Math.Ceiling(Math.Round(decValue * 100, 6)) / 100;
 
 			return String.Format("{0:0.00}", decValue);
 		}
@@ -25,8 +26,9 @@ namespace TEDDataLogger.Data
 
 		public static string formatCurrency(double decValue)
 		{
-			// Rounds down instead, e.g. 1.239 becomes 1.23.
-			decValue = Math.Floor(decValue * 100) / 100;
+			// Rounds down instead, e.g. 1.239 becomes 1.23; 1.13 (112.99999999999999 cents) stays
+			// 1.13.
+			decValue = Math.Floor(Math.Round(decValue * 100, 6)) / 100;
 
 			return String.Format("{0:0.00}", decValue);
 		}

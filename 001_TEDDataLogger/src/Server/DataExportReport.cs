@@ -161,7 +161,7 @@ namespace TEDDataLogger.Server
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static DataTable ExecuteSQLiteQuery(string exportDatabasePath, string query, bool hasResults)
         {
-            SQLiteBase db;
+            SQLiteBase db = null;
 
             //delete db if it exists
             File.Delete(exportDatabasePath);
@@ -190,6 +190,10 @@ namespace TEDDataLogger.Server
                 catch (Exception e)
                 {
                     Logger.Error("SQL Exception: " + e.Message, e);
+                    // The copy is closed and deleted here, as the caller deletes it only after a
+                    // query that worked.
+                    if (db != null) db.CloseDatabase();
+                    File.Delete(exportDatabasePath);
                     throw new Exception("Critical Runtime Exception: " + e.Message);
                 }
 

@@ -58,9 +58,10 @@ namespace TEDDataLogger.Server
             // to return.
             while (keepRunning)
             {
+                Socket mySocket = null;
                 try
                 {
-                    Socket mySocket = portListener.AcceptSocket();
+                    mySocket = portListener.AcceptSocket();
                     Logger.Debug("Socket Type " + mySocket.SocketType);
                     if (mySocket.Connected)
                     {
@@ -86,8 +87,7 @@ namespace TEDDataLogger.Server
                         string sHttpVersion = sBuffer.Substring(iStartPos, 8);
                         string sRequest = sBuffer.Substring(0, iStartPos - 1);
 
-                        // The result is discarded, so backslashes remain in sRequest.
-                        sRequest.Replace("\\", "/");
+                        sRequest = sRequest.Replace("\\", "/");
 
                         Logger.Debug("sRequest: " + sRequest);
 
@@ -167,9 +167,10 @@ namespace TEDDataLogger.Server
                 }
                 catch (System.Exception e)
                 {
-                    // A failure on one connection is logged and the loop carries on with the next
-                    // client.
+                    // A failure on one connection is logged, its socket is closed, and the loop
+                    // carries on with the next client.
                     Logger.Warning("Error handling the client socket connection: " + e.Message);                
+                    if (mySocket != null) mySocket.Close();
                 }
             }
             // Reached only after keepRunning is cleared; isRunning then reports the server as

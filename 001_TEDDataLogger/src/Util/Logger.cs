@@ -80,8 +80,8 @@ namespace TEDDataLogger.Util
 
 
         /// <summary>
-        /// Opens and closes the file on every message. A failed append goes to the console and is
-        /// not thrown.
+        /// Opens and closes the file on every message. A failed create or append goes to the
+        /// console and is not thrown.
         /// </summary>
         private static void WriteFile(String msg)
         {
@@ -90,16 +90,16 @@ namespace TEDDataLogger.Util
 
             StreamWriter w = null;
 
-            if (!File.Exists(fileName))
-            {
-                //We need to create the file
-                FileStream fs = File.Create(fileName);
-                fs.Close();
-                fs.Dispose();
-            }
-
             try
             {
+                if (!File.Exists(fileName))
+                {
+                    //We need to create the file
+                    FileStream fs = File.Create(fileName);
+                    fs.Close();
+                    fs.Dispose();
+                }
+
                 w = File.AppendText(fileName);
                 w.WriteLine(msg);
                 w.Flush();
@@ -123,9 +123,7 @@ namespace TEDDataLogger.Util
                 WriteFile("[DEBUG]" + getMsg(debugString));
             }
 
-            // Unlike the other levels, this event log write does not check loggingLevel, so debug
-            // text reaches the event log at any level when USE_EVENT_LOG is set.
-            if (USE_EVENT_LOG)
+            if (USE_EVENT_LOG && loggingLevel <= DEBUG_LEVEL)
             {
                 EventLog.WriteEntry(EVENTSOURCE, debugString, EventLogEntryType.Information, Logger.DEBUG_LEVEL);
             }

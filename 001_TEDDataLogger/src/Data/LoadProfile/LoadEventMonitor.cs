@@ -128,9 +128,8 @@ namespace TEDDataLogger.Data.LoadProfile
 				float[] kw = new float[samples.Length];
 				for(int i=0; i<samples.Length; i++)
 				{
-					// kw stays all zeros, so maxKw and minKw below come out as 0 and range is
-					// always 0.
-					kw[i] = 0;
+					// The normalized kW of each sample, so range below is the spread of the event.
+					kw[i] = (float)samples[i].Kw;
 				}
                 
 				float maxKw = 0;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using TEDDataLogger;
 using TEDDataLogger.Util;
 using TEDDataLogger.Data;
@@ -126,9 +127,9 @@ namespace TEDDataLogger.Data.LoadProfile
                     Logger.Debug("Rate Change In Effect ----- Updating " + stateTable.EventType.name);
 
                     String name = EscapeSql(stateTable.EventType.name);
-                    String kw = stateTable.currentKw.ToString();
+                    String kw = stateTable.currentKw.ToString(CultureInfo.InvariantCulture);
                     String tick = DatabaseManager.DateTimeToTickString(DateTime.Now);
-                    String currentRate = oldRate.ToString();
+                    String currentRate = oldRate.ToString(CultureInfo.InvariantCulture);
                     String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "'," + kw + ", '" + tick + "'," + currentRate + ");";
                     DatabaseManager dbm = DatabaseManager.GetInstance();
                     dbm.ExecuteQuery(query);
@@ -186,9 +187,9 @@ namespace TEDDataLogger.Data.LoadProfile
                     DatabaseManager dbm = DatabaseManager.GetInstance();
                     String tick = DatabaseManager.DateTimeToTickString(DateTime.Now);
                     String name = EscapeSql(stateTable.EventType.name);
-                    String kw = kwValue.ToString();
+                    String kw = kwValue.ToString(CultureInfo.InvariantCulture);
                     float currentRate = (float)ep.CurrentRate;
-                    String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "'," + kw + ", '" + tick + "'," + currentRate + ");";
+                    String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "'," + kw + ", '" + tick + "'," + currentRate.ToString(CultureInfo.InvariantCulture) + ");";
                     Logger.Debug("Using Query " + query);
                     dbm.ExecuteQuery(query);
                     // Advanced after the row is written, so the row holds the kW of the state that
@@ -225,7 +226,7 @@ namespace TEDDataLogger.Data.LoadProfile
                     DatabaseManager dbm = DatabaseManager.GetInstance();
                     String tick = DatabaseManager.DateTimeToTickString(DateTime.Now);
                     String name = EscapeSql(stateTable.EventType.name);
-                    String kw = kwValue.ToString();
+                    String kw = kwValue.ToString(CultureInfo.InvariantCulture);
                     // Without a device or packet there is no rate. The loop stops before the row
                     // is written and before the state advances, but currentKw has already been
                     // updated.
@@ -234,7 +235,7 @@ namespace TEDDataLogger.Data.LoadProfile
                         break;
                     }
                     float currentRate = (float)TEDDeviceManager.GetCurrentInstance().m_EnergyPacket.CurrentRate;
-                    String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "'," + kw + ", '" + tick + "'," + currentRate + ");";
+                    String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "'," + kw + ", '" + tick + "'," + currentRate.ToString(CultureInfo.InvariantCulture) + ");";
                     Logger.Debug("Using Query " + query);
                     dbm.ExecuteQuery(query);
                     stateTable.IncrementState();

@@ -57,6 +57,8 @@ namespace TEDDataLogger.Data.LoadProfile
 		/// </summary>
 		public bool IsStateChange(LoadEvent loadEvent) 
 		{
+			// A type whose steps are all zero has no states and never changes.
+			if (States.Length == 0) return false;
 			float scVal = States[stateIndex];
 			float variance = scVal*(EventType.variation/100.0f);
 				float LCH = scVal-variance;

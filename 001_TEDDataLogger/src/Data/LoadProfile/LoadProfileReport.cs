@@ -57,7 +57,7 @@ namespace TEDDataLogger.Data.LoadProfile
 			{
 				return 0.0f;
 			}
-			string sql2 = "select kw from LP_EVENT_HISTORY where tick='"+maxTick+"';";
+			string sql2 = "select kw from LP_EVENT_HISTORY where name='"+safeEventType+"' and tick='"+maxTick+"';";
 			DataTable table2 = db.ExecuteQuery(sql2);
 			float result = (float)table2.Rows[0]["kw"];
 			return result;

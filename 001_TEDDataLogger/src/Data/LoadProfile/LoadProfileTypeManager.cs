@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using TEDDataLogger.Data;
 using TEDDataLogger.Util;
 
@@ -42,20 +43,20 @@ namespace TEDDataLogger.Data.LoadProfile
             DeleteEventType(name);
             try
             {
-                // Numbers are joined using the current culture. Where the culture uses a decimal
-                // comma, 1,5 would split into two SQL values.
+                // Numbers are joined in the invariant form, so a culture with a decimal comma cannot
+                // split 1.5 into two SQL values.
                 String sql = "INSERT INTO LP_EVENT_TYPES (NAME, up1kw, up2kw, up3kw, down1kw, down2kw, down3kw, variation) values ('"
-                    + EscapeSql(name) + "'," + kw1up + "," + kw2up + "," + kw3up + "," + kw1down + "," +
-                    kw2down + "," + kw3down + "," + variation + ");";
+                    + EscapeSql(name) + "'," + String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6}", kw1up, kw2up, kw3up, kw1down,
+                    kw2down, kw3down, variation) + ");";
                 Logger.Debug(sql);
                 DatabaseManager dbm = DatabaseManager.GetInstance();
                 dbm.ExecuteNonQuery(sql);
             }
             catch (System.Exception e)
             {
-                // A failure is logged and swallowed, so callers cannot tell whether the insert
-                // worked.
-                Logger.Error("Exception deleting LoadProfileEventType", e);
+                // A failure is logged and thrown on, so callers know the type was not saved.
+                Logger.Error("Exception adding LoadProfileEventType", e);
+                throw;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TEDDataLogger.Util;
 
 
@@ -60,7 +61,7 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
                 SetStyle(i);
             }
             XMLString += " </Styles>\n"; // Styles (End)
-            XMLString += " <Worksheet ss:Name=\""+sheetName+"\">\n"; // Table (Begin)
+            XMLString += " <Worksheet ss:Name=\""+MakeXML(sheetName)+"\">\n"; // Table (Begin)
             XMLString += "  <Table ss:ExpandedColumnCount=\"" + Columns.Count + "\" ss:ExpandedRowCount=\"" + aLineCount + "\">\n";
                 // Column Widths
             for (int i = 0; i < Columns.Count; i++)
@@ -94,7 +95,7 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
             }
             if(aHeight != 0)
             {
-                XMLString += " ss:Height=\""+aHeight+"\"";
+                XMLString += " ss:Height=\""+aHeight.ToString(CultureInfo.InvariantCulture)+"\"";
             }
             XMLString += ">\n"; // row start
         }
@@ -139,6 +140,8 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
                 XMLString += "   </Borders>\n";
             }
 
+            // No font size is set here, so the vertical alignment word is not written as one.
+            aBuf = "";
             XMLString += "   <Font x:Family=\"Swiss\"";
             if(aBuf != "")
                 XMLString += " ss:Size=\"" + aBuf + "\"";
@@ -153,13 +156,14 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
 
         public String MakeXML(String aStr)
         {
-            aStr = aStr.Replace("ö", "&ouml;");
-            aStr = aStr.Replace("ä", "&auml;");
-            aStr = aStr.Replace("ü", "&uuml;");
-            aStr = aStr.Replace("Ö", "&Ouml;");
-            aStr = aStr.Replace("Ä", "&Auml;");
-            aStr = aStr.Replace("Ü", "&Uuml;");
-            aStr = aStr.Replace("ß", "&szlig;");
+            aStr = System.Security.SecurityElement.Escape(aStr);
+            aStr = aStr.Replace("ö", "&#246;");
+            aStr = aStr.Replace("ä", "&#228;");
+            aStr = aStr.Replace("ü", "&#252;");
+            aStr = aStr.Replace("Ö", "&#214;");
+            aStr = aStr.Replace("Ä", "&#196;");
+            aStr = aStr.Replace("Ü", "&#220;");
+            aStr = aStr.Replace("ß", "&#223;");
             return aStr;
         }
         public int AddStyle(int aBit)
@@ -169,7 +173,7 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
         }
         public void AddColumn(double awidth)
         {
-            Columns.Add(awidth.ToString());
+            Columns.Add(awidth.ToString(CultureInfo.InvariantCulture));
         }
         public void SetCell(DateTime aData, int aStyle)
         {
@@ -180,7 +184,7 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
         }
         public void SetCell(String aData, int aStyle)
         {
-            SetCell("String", aData, aStyle);
+            SetCell("String", MakeXML(aData), aStyle);
         }
         public void SetCell(Int32 aData, int aStyle)
         {
@@ -188,12 +192,12 @@ namespace TEDDataLogger.Data.TEDDataLogger.Util
         }
         public void SetCell(float aData, int aStyle)
         {
-            SetCell("Number", aData.ToString(), aStyle);
+            SetCell("Number", aData.ToString(CultureInfo.InvariantCulture), aStyle);
         }
 
         public void SetCell(string type, float aData, int aStyle)
         {
-            SetCell("Number", aData.ToString(), aStyle);
+            SetCell("Number", aData.ToString(CultureInfo.InvariantCulture), aStyle);
         }
         public void SetCell(String type, String aData, int aStyle)
         {
