@@ -2,8 +2,8 @@
 # Builds both programs into bin/, the stand-ins in stubs/, and the test projects.
 set -e
 cd "$(dirname "$0")"
-dotnet build 001_TEDDataLogger -c Release
-dotnet build 002_TEDViewer -c Release
+dotnet build TEDDataLogger -c Release
+dotnet build TEDViewer -c Release
 dotnet build stubs/RDUStandIn -c Release
 dotnet build stubs/TEDWatcher -c Release
 gcc -shared -fPIC -O2 -o stubs/ptymodem.so stubs/ptymodem.c -ldl
