@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using TEDDataLogger.Util;
 
 
-namespace TEDDataLogger.Data.TEDDataLogger.Util
+namespace TEDDataLogger.Util
 {
     class ExcelUtil
     {
