@@ -15,7 +15,7 @@ namespace TEDDataLogger
         private static bool averageRunning = false;
         private TEDDeviceManager tedMgr;
         private DataServer dataServer;
-        public DashboardData dashboadData = new DashboardData();
+        public DashboardData dashboardData = new DashboardData();
         public SettingsData settingsData = SettingsData.GetInstance();
         private Data.LoadProfile.LoadEventMonitor loadEventMonitor;
         public float lastCurrentRate = 0;
@@ -217,7 +217,7 @@ namespace TEDDataLogger
                 SettingsData.GetInstance().SaveSettings();
             }
             float currentRate = (float)packet.CurrentRate;
-            dashboadData = new DashboardData(packet, currentRate);
+            dashboardData = new DashboardData(packet, currentRate);
 
 
             // The first packet with a nonzero rate is also reported as a change from 0.

@@ -29,7 +29,7 @@ namespace TEDDataLogger.Data {
         public static String DAY_AVERAGE_TYPE = "DAY_AVERAGE_TYPE";
         public static String MONTH_AVERAGE_TYPE = "MONTH_AVERAGE_TYPE";
 
-        static Object someEventLock = new Object();
+        static Object queryLock = new Object();
 
         /**
 		 * Opens the SQLiteDB file and creates the base tables.
@@ -442,7 +442,7 @@ namespace TEDDataLogger.Data {
         DataTable ExecuteSQLiteQuery(String query, bool hasResults) {
             DataTable result = null;
             // Statements from all threads pass through this lock one at a time.
-            lock (someEventLock) {
+            lock (queryLock) {
                 try {
 
                     if (hasResults) {

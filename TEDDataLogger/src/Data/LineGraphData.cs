@@ -53,13 +53,13 @@ namespace TEDDataLogger.Data
 
             string startTick = DatabaseManager.DateTimeToTickString(startDate);
             string endTick = DatabaseManager.DateTimeToTickString(endDate);
-            string query = "RDU_SECOND_DATA";
+            string tableName = "RDU_SECOND_DATA";
             if(resultType == RESULT_TYPE_MINUTES){
-                query = "RDU_MINUTE_DATA";
+                tableName = "RDU_MINUTE_DATA";
             }
-            string sQuery = "SELECT TICK, KW, VRMS FROM " + query + " Where TICK >='" + startTick + "' AND TICK <'" + endTick + "';";
-            string sM1Query = "SELECT TICK, KW, VRMS FROM " + query + "_1 Where TICK >='" + startTick + "' AND TICK <'" + endTick + "';";
-            string sM2Query = "SELECT TICK, KW, VRMS FROM " + query + "_2 Where TICK >='" + startTick + "' AND TICK <'" + endTick + "';";
+            string sQuery = "SELECT TICK, KW, VRMS FROM " + tableName + " Where TICK >='" + startTick + "' AND TICK <'" + endTick + "';";
+            string sM1Query = "SELECT TICK, KW, VRMS FROM " + tableName + "_1 Where TICK >='" + startTick + "' AND TICK <'" + endTick + "';";
+            string sM2Query = "SELECT TICK, KW, VRMS FROM " + tableName + "_2 Where TICK >='" + startTick + "' AND TICK <'" + endTick + "';";
 
             DataTable kwTable, mtu1Table, mtu2Table;
             DataRow[] kwRows = new DataRow[0], mtu1Rows = new DataRow[0], mtu2Rows = new DataRow[0];
@@ -91,10 +91,10 @@ namespace TEDDataLogger.Data
             if (points.Length == 0) return;
 
             bool bMTU1Usable = useMTU1 && points.Length == mtu1Rows.Length;
-            bool bMTU2USable = useMTU2 && points.Length == mtu2Rows.Length;
+            bool bMTU2Usable = useMTU2 && points.Length == mtu2Rows.Length;
 
             if (!bMTU1Usable) Logger.Debug("Not using data from MTU1");
-            if (!bMTU2USable) Logger.Debug("Not using data from MTU2");
+            if (!bMTU2Usable) Logger.Debug("Not using data from MTU2");
 
             for (int i = 0; i < points.Length; i++)
             {
@@ -111,8 +111,8 @@ namespace TEDDataLogger.Data
                 points[i] = new PlotPoint();
                 points[i].Date = formatDate;
 
-                float kw = 0;
-                float mtuKw = 0;
+                float mtu1Kw = 0;
+                float mtu2Kw = 0;
 
                 if (useKW)
                 {
@@ -121,17 +121,17 @@ namespace TEDDataLogger.Data
                 }
                 if (bMTU1Usable && useMTU1)
                 {
-                    kw = (float)mtu1Rows[i]["kw"];
+                    mtu1Kw = (float)mtu1Rows[i]["kw"];
                     points[i].M1KW = string.Format("{0:0.00}", (float)mtu1Rows[i]["kw"]);
                     points[i].M1VOLT = string.Format("{0:0.00}", (float)mtu1Rows[i]["vrms"]);
                 }
-                if (bMTU2USable && useMTU2)
+                if (bMTU2Usable && useMTU2)
                 {
-                    mtuKw = (float)mtu2Rows[i]["kw"];
+                    mtu2Kw = (float)mtu2Rows[i]["kw"];
                     points[i].M2KW = string.Format("{0:0.00}", (float)mtu2Rows[i]["kw"]);
                     points[i].M2VOLT = string.Format("{0:0.00}", (float)mtu2Rows[i]["vrms"]);
                 }
-                points[i].SolarKW = string.Format("{0:0.00}", (kw - mtuKw));
+                points[i].SolarKW = string.Format("{0:0.00}", (mtu1Kw - mtu2Kw));
             }
         }
     }

@@ -20,7 +20,7 @@ namespace TEDDataLogger.Server
         }
         public static bool handleRequest(string sRequest, ref Socket mySocket)
         {
-            String aDataValues = TEDLoggerInstance.GetInstance().dashboadData.ToXML();
+            String aDataValues = TEDLoggerInstance.GetInstance().dashboardData.ToXML();
             aDataValues = aDataValues.Substring(1);
 			Byte[] bSendData = encoding.GetBytes(aDataValues);
 			SendHeader("HTTP/1.1", "text/xml", bSendData.Length, " 200 OK", ref mySocket);

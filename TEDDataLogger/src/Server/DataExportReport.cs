@@ -25,7 +25,7 @@ namespace TEDDataLogger.Server
 
         static string appPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         static string DB_PATH = Path.Combine(appPath, "TED.db");
-        private static object someEventLock = new object();
+        private static object queryLock = new object();
         
 
         public static bool handleRequest(string sRequest, ref Socket mySocket)
@@ -173,7 +173,7 @@ namespace TEDDataLogger.Server
             DataTable returnValue = null;
 
             //lock
-            lock (someEventLock)
+            lock (queryLock)
             {
 
             

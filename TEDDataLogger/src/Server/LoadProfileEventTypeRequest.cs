@@ -46,8 +46,8 @@ namespace TEDDataLogger.Server
 			}
 			if ("DEL_EVENT"==ACTION) 
 			{
-				string GROUP_NAME = GetRequestParameter(h,"NAME");
-				LoadProfileTypeManager.DeleteEventType(GROUP_NAME);
+				string APPLIANCE_NAME = GetRequestParameter(h,"NAME");
+				LoadProfileTypeManager.DeleteEventType(APPLIANCE_NAME);
 				LoadEventStateMonitor.GetInstance().RefreshEventTypes();
 			}
 			LoadProfileEventTypeList list = new LoadProfileEventTypeList();

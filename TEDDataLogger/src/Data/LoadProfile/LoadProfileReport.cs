@@ -29,7 +29,7 @@ namespace TEDDataLogger.Data.LoadProfile
 			// Moves endDate one day on so the whole last day is included by the "TICK <" bound.
 			endDate = endDate.AddDays(1.0);
 			this.eventTypeName = eventType;
-			this.initialKW =getMaxPrevFloat(startDate,eventType);
+			this.initialKW =getLastKwBefore(startDate,eventType);
 			this.startDate=startDate;
 			this.endDate=endDate;
 			this.historyEvents = LPHistoryEvent.LoadHistoryEvents(
@@ -38,7 +38,7 @@ namespace TEDDataLogger.Data.LoadProfile
 		/// <summary>
 		/// Finds the kw of the last event before rundate, or 0 when none exists.
 		/// </summary>
-		private float getMaxPrevFloat(DateTime rundate,string eventType) 
+		private float getLastKwBefore(DateTime rundate,string eventType) 
 		{
 			string sRunDate = DatabaseManager.DateTimeToTickString(rundate);
 			DatabaseManager db = DatabaseManager.GetInstance();
