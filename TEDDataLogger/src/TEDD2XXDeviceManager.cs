@@ -97,10 +97,10 @@ namespace TEDDataLogger
     public const ushort FT_FLOW_DTR_DSR = 0x0200;
     public const ushort FT_FLOW_XON_XOFF = 0x0400;
 
-    public const byte FT_BITS_8 = (byte)8;
-    public const byte FT_BITS_7 = (byte)7;
-    public const byte FT_BITS_6 = (byte)6;
-    public const byte FT_BITS_5 = (byte)5;
+    public const byte FT_BITS_8 = 8;
+    public const byte FT_BITS_7 = 7;
+    public const byte FT_BITS_6 = 6;
+    public const byte FT_BITS_5 = 5;
 
     public static ulong FT_OK = 0;
 
@@ -175,7 +175,7 @@ namespace TEDDataLogger
     private void ftdReload()
     {
       // FT_Reload takes a vendor ID and a product ID.
-      FT_STATUS status = FT_Reload((int)0x193, (int)0x1771);
+      FT_STATUS status = FT_Reload(0x193, 0x1771);
 
       if (status == FT_STATUS.FT_OK)
       {
@@ -199,7 +199,7 @@ namespace TEDDataLogger
 
       Logger.Debug("Opening the connection to the RDU");
       // Always opens the first D2XX device, index 0.
-      FT_STATUS status = FT_Open((uint)0, ref ftHandle);
+      FT_STATUS status = FT_Open(0, ref ftHandle);
 
       if (status == FT_STATUS.FT_OK)
       {
@@ -248,7 +248,7 @@ namespace TEDDataLogger
         {
         fixed (byte* pWriteData = writeData)
         {
-          status = FT_Write(ftHandle, pWriteData, (UInt32)1, ref numBytesWritten);
+          status = FT_Write(ftHandle, pWriteData, 1, ref numBytesWritten);
 
           if (status == FT_STATUS.FT_OK)
           {

@@ -75,7 +75,7 @@ namespace TEDDataLogger
 		{
 			if(USE_VCP_DRIVER)
 			{
-				instance = TEDVCPDeviceManager.GetTEDVCPDeviceManagerInstance(settingsData.COMPort.Value.ToString());
+				instance = TEDVCPDeviceManager.GetTEDVCPDeviceManagerInstance(settingsData.COMPort.Value);
 			}
 			else
 			{
@@ -234,7 +234,7 @@ namespace TEDDataLogger
 				}
 				catch(Exception fe)
 				{
-					Console.WriteLine(fe.Message.ToString());
+					Console.WriteLine(fe.Message);
 				}
 			}
 		}
@@ -254,7 +254,7 @@ namespace TEDDataLogger
 			}
 			catch(Exception fe)
 			{
-				Console.WriteLine(fe.Message.ToString());
+				Console.WriteLine(fe.Message);
 			}
 		}
 		public static bool SAVE_BAD_PACKET_ENABLED = false;

@@ -247,9 +247,9 @@ namespace TEDDataLogger
                 SettingsData settingsData = TEDLoggerInstance.GetInstance().settingsData;
                 long secDays = Int64.Parse(settingsData.HistorySecondsKeep.Value);
                 // Note the argument order below: logDays comes before eventDays.
-                long minDays = Int64.Parse(settingsData.HistoryMinutesKeep.Value); ;
-                long hourDays = Int64.Parse(settingsData.HistoryHoursKeep.Value); ;
-                long dayDays = Int64.Parse(settingsData.HistoryDaysKeep.Value); ;
+                long minDays = Int64.Parse(settingsData.HistoryMinutesKeep.Value);
+                long hourDays = Int64.Parse(settingsData.HistoryHoursKeep.Value);
+                long dayDays = Int64.Parse(settingsData.HistoryDaysKeep.Value);
                 long eventDays = Int64.Parse(settingsData.EventHistoryDaysKeep.Value);
                 long logDays = Int64.Parse(settingsData.EventLogDaysKeep.Value);
 

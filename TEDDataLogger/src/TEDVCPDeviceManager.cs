@@ -59,7 +59,7 @@ namespace TEDDataLogger
         public void ResetCOM()
         {
             // Reads the port from settings each time, so a changed COMPort takes effect on reset.
-            String cp = SettingsData.GetInstance().COMPort.Value; ;
+            String cp = SettingsData.GetInstance().COMPort.Value;
 
             Close();
             Open(cp);

@@ -201,7 +201,7 @@ namespace TEDViewer
             // A 1016x759 browser on an 850-wide page gives round(850 * 759 / 1016) = 635.
             r.Height = (int)Math.Round((double)(height * r.Width) / width);
 
-            e.Graphics.DrawImage((Image)bmpScreenshot, r);
+            e.Graphics.DrawImage(bmpScreenshot, r);
         }
 
         private void startServiceToolStripMenuItem1_Click(object sender, EventArgs e)

@@ -127,7 +127,7 @@ namespace TEDDataLogger.Data {
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddSecondData(DateTime time, double kw, double dlr, double vrms, int MTU_NO) {
             Logger.Info("Adding Data (" + MTU_NO + " ): time: " + time.ToShortDateString() + " " + time.ToLongTimeString() +
-                        " kw: " + kw + " dlr: " + dlr + " vrms: " + vrms); ;
+                        " kw: " + kw + " dlr: " + dlr + " vrms: " + vrms);
             // Milliseconds are cut so every stored tick falls on a whole second, e.g. 12:00:05.730
             // is stored as 12:00:05.000.
             time = time.AddMilliseconds(-1 * time.Millisecond);
@@ -241,9 +241,9 @@ namespace TEDDataLogger.Data {
 
             // This is a plain mean of the source rows, not weighted by time, e.g. minute values
             // 2.0, 3.0 and 4.0 give an hour average of 3.0 even if other minutes are missing.
-            float kwAvg = (float)(kwSum / count);
-            float dlrAvg = (float)(dlrSum / count);
-            float vrmsAvg = (float)(vrmsSum / count);
+            float kwAvg = kwSum / count;
+            float dlrAvg = dlrSum / count;
+            float vrmsAvg = vrmsSum / count;
 
             Logger.Debug(averageType + " Average: " + time.ToShortDateString() + " " + time.ToLongTimeString() +
                     " kwAvg: " + kwAvg + " dlrAvg: " + dlrAvg + " vrmsAvg: " + vrmsAvg);

@@ -115,7 +115,7 @@ namespace TEDDataLogger.Data {
             // = 6529.6.
             DlrMthProjDsp = (double)(packet[idx] + packet[idx + 1] * 256) / 10.0f;
             idx += 2;
-            KwhMthProjDsp = (double)(packet[idx] + packet[idx + 1] * 256);
+            KwhMthProjDsp = packet[idx] + packet[idx + 1] * 256;
             idx += 2;
             // Byte 261. Test it against the FLAG_ masks.
             Flags = packet[idx];
@@ -130,9 +130,9 @@ namespace TEDDataLogger.Data {
             WattsNow2 = (double)m_SetupData.MeterCalib / 1000 * BitConverter.ToUInt32(packet, idx) * 0.016095 / 1000.0;
             idx += 4;
             // Unsigned 32-bit counts at 270 and 274. Reading ends at byte 277.
-            VrmsNow1 = (double)BitConverter.ToUInt32(packet, idx) * 0.0001748 / 10.0f;
+            VrmsNow1 = BitConverter.ToUInt32(packet, idx) * 0.0001748 / 10.0f;
             idx += 4;
-            VrmsNow2 = (double)BitConverter.ToUInt32(packet, idx) * 0.0001748 / 10.0f;
+            VrmsNow2 = BitConverter.ToUInt32(packet, idx) * 0.0001748 / 10.0f;
             idx += 4;
 
             // A 280-byte packet has no rate field, so the rate comes from the tariff setup and the
@@ -173,16 +173,16 @@ namespace TEDDataLogger.Data {
             if (planType == 1 && ynSeason == false) {
                 // Without seasons, plan 1 always uses KwhRate[0]. With seasons, summer uses
                 // KwhRate[1].
-                return (float)ep.m_SetupData.KwhRate[0] / 10000.0f;
+                return ep.m_SetupData.KwhRate[0] / 10000.0f;
             }
 
             // PT TOU WINTER
             if (planType == 1 && ynSeason) {
                 Logger.Info("PLAN TYPE 1 USE SEASONS");
                 if (ynSummer) {
-                    return (float)ep.m_SetupData.KwhRate[1] / 10000.0f;
+                    return ep.m_SetupData.KwhRate[1] / 10000.0f;
                 } else {
-                    return (float)ep.m_SetupData.KwhRate[0] / 10000.0f;
+                    return ep.m_SetupData.KwhRate[0] / 10000.0f;
                 }
             }
 
@@ -192,7 +192,7 @@ namespace TEDDataLogger.Data {
                 // tier always matches. E.g. breakpoints [_,500,1000] with 700 kWh gives
                 // KwhRate[1]. With NumEnergyRates 0 the result is 0.
                 for (int i = 0; i < ep.m_SetupData.NumEnergyRates; i++) {
-                    float rate = (float)ep.m_SetupData.KwhRate[i] / 10000.0f;
+                    float rate = ep.m_SetupData.KwhRate[i] / 10000.0f;
                     if (i == ep.m_SetupData.NumEnergyRates - 1)
                         return rate;
                     if (ep.m_LogData.KwhMtdSum < ep.m_SetupData.KwhBreakPeakTimeRanges[i + 1])
@@ -206,7 +206,7 @@ namespace TEDDataLogger.Data {
             if (planType == 2 && ynSeason) {
                 if (ynSummer == false) {
                     for (int i = 0; i < ep.m_SetupData.NumEnergyRates; i++) {
-                        float rate = (float)ep.m_SetupData.KwhRate[i] / 10000.0f;
+                        float rate = ep.m_SetupData.KwhRate[i] / 10000.0f;
                         if (i == ep.m_SetupData.NumEnergyRates - 1)
                             return rate;
                         if (ep.m_LogData.KwhMtdSum < ep.m_SetupData.KwhBreakPeakTimeRanges[i + 1])
@@ -221,7 +221,7 @@ namespace TEDDataLogger.Data {
                     // and breakpoints 5 and 6 are compared.
                     int ws = ep.m_SetupData.NumEnergyRates;
                     for (int i = ws; i < ws + ep.m_SetupData.NumEnergyRates; i++) {
-                        float rate = (float)ep.m_SetupData.KwhRate[i] / 10000.0f;
+                        float rate = ep.m_SetupData.KwhRate[i] / 10000.0f;
                         if (i == ws + ep.m_SetupData.NumEnergyRates - 1)
                             return rate;
                         if (ep.m_LogData.KwhMtdSum < ep.m_SetupData.KwhBreakPeakTimeRanges[i + 2])
@@ -247,14 +247,14 @@ namespace TEDDataLogger.Data {
                     int s3 = ep.m_SetupData.KwhBreakPeakTimeRanges[start + 2];
                     int s4 = ep.m_SetupData.KwhBreakPeakTimeRanges[start + 3];
                     if (curTime >= s1 && curTime <= s2) {
-                        return (float)ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
+                        return ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
                     }
                     if (s3 != s4 && curTime >= s3 && curTime <= s4) {
-                        return (float)ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
+                        return ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
                     }
                 }
-                Logger.Info("================USING OFF PEAK  rate: " + (float)ep.m_SetupData.KwhRate[0] / 10000.0);
-                return (float)ep.m_SetupData.KwhRate[0] / 10000.0f;
+                Logger.Info("================USING OFF PEAK  rate: " + ep.m_SetupData.KwhRate[0] / 10000.0);
+                return ep.m_SetupData.KwhRate[0] / 10000.0f;
             }
 
             // PT TIME OF USE TOU
@@ -269,13 +269,13 @@ namespace TEDDataLogger.Data {
                         int s3 = ep.m_SetupData.KwhBreakPeakTimeRanges[start + 2];
                         int s4 = ep.m_SetupData.KwhBreakPeakTimeRanges[start + 3];
                         if (curTime >= s1 && curTime <= s2) {
-                            return (float)ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
+                            return ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
                         }
                         if (s3 != s4 && curTime >= s3 && curTime <= s4) {
-                            return (float)ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
+                            return ep.m_SetupData.KwhRate[idx + 1] / 10000.0f;
                         }
                     }
-                    return (float)ep.m_SetupData.KwhRate[0] / 10000.0f;
+                    return ep.m_SetupData.KwhRate[0] / 10000.0f;
                 }
                 // SUMMER RATES
                 if (ynSummer) {
@@ -293,13 +293,13 @@ namespace TEDDataLogger.Data {
                         int s3 = ep.m_SetupData.KwhBreakPeakTimeRanges[start + 2];
                         int s4 = ep.m_SetupData.KwhBreakPeakTimeRanges[start + 3];
                         if (curTime >= s1 && curTime <= s2) {
-                            return (float)ep.m_SetupData.KwhRate[walk] / 10000.0f;
+                            return ep.m_SetupData.KwhRate[walk] / 10000.0f;
                         }
                         if (s3 != s4 && curTime >= s3 && curTime <= s4) {
-                            return (float)ep.m_SetupData.KwhRate[walk] / 10000.0f;
+                            return ep.m_SetupData.KwhRate[walk] / 10000.0f;
                         }
                     }
-                    return (float)ep.m_SetupData.KwhRate[numRates + 1] / 10000.0f;
+                    return ep.m_SetupData.KwhRate[numRates + 1] / 10000.0f;
                 }
             }
 

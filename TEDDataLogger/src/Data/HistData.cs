@@ -30,7 +30,7 @@ namespace TEDDataLogger.Data {
                 hist.YearHigh = (byte)(packet[start + 1] & 0x07);
                 hist.Day = (byte)(packet[start + 1] >> 3);
                 hist.KwH = BitConverter.ToInt16(packet, start + 2);
-                hist.Dlr = (double)BitConverter.ToInt16(packet, start + 4) / 10d;
+                hist.Dlr = BitConverter.ToInt16(packet, start + 4) / 10d;
 
                 Mnth[i] = hist;
             }

@@ -120,7 +120,7 @@ namespace TEDDataLogger.Data
 
                 this.kw[count] = String.Format("{0:0.00}", (float)row["kw"] * divisor);
                 this.dlr[count] = String.Format("{0:0.00}", (float)row["dlr"] * divisor);
-                this.vrms[count] = String.Format("{0:0.00}", (float)row["vrms"] * 1);
+                this.vrms[count] = String.Format("{0:0.00}", (float)row["vrms"]);
                 count++;
                 
             }

@@ -44,8 +44,8 @@ namespace TEDDataLogger.Data {
 
             // Minutes since midnight, e.g. 1404 gives "23:24". Values of 1440 or more are not
             // wrapped.
-            int hh = (int)(LoVtimTdy / 60);
-            int mm = (int)(LoVtimTdy % 60);
+            int hh = LoVtimTdy / 60;
+            int mm = LoVtimTdy % 60;
             stLoVtimTdy = hh.ToString("00") + ":" + mm.ToString("00");
 
             HiVrmsTdy = (packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 10.0;
@@ -53,8 +53,8 @@ namespace TEDDataLogger.Data {
             HiVtimTdy = (UInt16)(packet[idx] + (UInt16)(packet[idx + 1] * 256));
             idx += 2;
 
-            hh = (int)(HiVtimTdy / 60);
-            mm = (int)(HiVtimTdy % 60);
+            hh = HiVtimTdy / 60;
+            mm = HiVtimTdy % 60;
             stHiVtimTdy = hh.ToString("00") + ":" + mm.ToString("00");
 
             LoVrmsMtd = (packet[idx] + (UInt16)(packet[idx + 1] * 256)) / 10.0;

@@ -36,7 +36,6 @@ namespace TEDDataLogger.Data {
         }
 
         public SettingsNameValue(string name, string value, bool autoSave) {
-            this.autoSave = autoSave;
             Name = name.ToUpper();
             Value = value;
             this.autoSave = autoSave;

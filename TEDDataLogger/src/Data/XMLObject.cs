@@ -51,7 +51,6 @@ namespace TEDDataLogger.Data
 				xtw.Indentation = 4;
 		
 				xs.Serialize(xtw, this);
-				ms = (MemoryStream)xtw.BaseStream;
 				string returnString = encoding.GetString(ms.ToArray());
 		
 				ms.Flush();

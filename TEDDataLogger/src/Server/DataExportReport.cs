@@ -32,7 +32,6 @@ namespace TEDDataLogger.Server
         {
 
             Hashtable nvc = ParseGetParameters(sRequest);
-            ICollection jColl = nvc.Keys;
 
             String theTimeStamp = DatabaseManager.DateTimeToTickString(DateTime.Now);
             String destinationDatabase = Path.Combine(appPath, theTimeStamp + ".TED.db");
@@ -79,7 +78,6 @@ namespace TEDDataLogger.Server
 
             System.Data.DataTable table = ExecuteSQLiteQuery(destinationDatabase, sql, true);
             
-            ASCIIEncoding Encoding = new ASCIIEncoding();
             SendHeader("HTTP/1.1", "text/csv", -1, " 200 OK", ref mySocket);
 
             #region Output CSV Header

@@ -26,7 +26,6 @@ namespace TEDDataLogger.Server
         public static bool handleRequest(String sRequest, ref Socket mySocket)
         {
             Hashtable parms = ParseGetParameters(sRequest);
-            ICollection keys = parms.Keys;
 
             String sDate = GetRequestParameter(parms, "START_DATE");
             String eDate = GetRequestParameter(parms, "END_DATE");

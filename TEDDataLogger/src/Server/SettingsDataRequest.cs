@@ -23,11 +23,8 @@ namespace TEDDataLogger.Server
         {
 
             Hashtable nvc = ParseGetParameters(sRequest);
-            ICollection ic = nvc.Keys;
 
-            DatabaseManager manager = DatabaseManager.GetInstance();
-
-            foreach(String key in ic){
+            foreach(String key in nvc.Keys){
                 //ignore unique - it is a crude browser hack for strings that are the same
                 if (key.ToUpper() != "UNIQUE" && key.ToUpper() != "ACTION")
                 {

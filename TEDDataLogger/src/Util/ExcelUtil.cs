@@ -86,7 +86,7 @@ namespace TEDDataLogger.Util
         }
         public void NewRow(int aStyle, float aHeight)
         {
-            System.String styleID = ((int)(aStyle + 21)).ToString();
+            System.String styleID = (aStyle + 21).ToString();
             XMLString += "   <Row";
             if (aStyle >= 0)
             {
@@ -106,7 +106,7 @@ namespace TEDDataLogger.Util
         {
             Logger.Debug("SET STYLE CALLED");
             String aBuf;
-            System.String styleID = ((int)(aStyle + 21)).ToString();
+            System.String styleID = (aStyle + 21).ToString();
 
             XMLString += "  <Style ss:ID=\"s" + styleID + "\">\n";
             XMLString += "   <Alignment";

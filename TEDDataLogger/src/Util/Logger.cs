@@ -108,7 +108,7 @@ namespace TEDDataLogger.Util
             }
             catch (Exception exc)
             {
-                Console.WriteLine(exc.Message.ToString());
+                Console.WriteLine(exc.Message);
             }
         }
 

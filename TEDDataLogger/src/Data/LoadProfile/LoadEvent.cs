@@ -56,8 +56,7 @@ namespace TEDDataLogger.Data.LoadProfile
 		/// </summary>
 		public static LoadEvent AssignLoadProfileEventType(LoadEvent loadEvent, LoadProfileEventType eventType)
 		{
-			LoadEvent ret = new LoadEvent(loadEvent.duration, loadEvent.delta, loadEvent.stage, eventType.name);
-			return ret;
+			return new LoadEvent(loadEvent.duration, loadEvent.delta, loadEvent.stage, eventType.name);
 		}
 	}
 }

@@ -54,10 +54,7 @@ namespace TEDDataLogger.Data.LoadProfile
 		
 		public void ProcessSample(EnergyPacket ep)
 		{
-			double kwDSP = ep.KwNowDsp;
-		    double vrmsDSP = ep.VrmsNowDsp;
-		    
-			LoadSample sample = new LoadSample(kwDSP, vrmsDSP);
+			LoadSample sample = new LoadSample(ep.KwNowDsp, ep.VrmsNowDsp);
 			
 			// initialize the variables if this is the first call.
 			if(lastSample == null)
@@ -151,8 +148,7 @@ namespace TEDDataLogger.Data.LoadProfile
 				Logger.Debug("EVENT VALUE: " +sumAllDeltas);
 				Logger.Debug("---------------------END DUMP------------------------");
 				
-				string EVENTCONSTANT 	= "EVENT";
-				lastEvent = new LoadEvent(0, (float)sumAllDeltas, 1, EVENTCONSTANT);
+				lastEvent = new LoadEvent(0, sumAllDeltas, 1, "EVENT");
 				
 				// The state monitor may replace the event, e.g. with a named profile type.
 				lastEvent = LoadEventStateMonitor.GetInstance().CheckStateChange(lastEvent, ep);

@@ -117,8 +117,6 @@ namespace TEDDataLogger.Data.LoadProfile
         public void SignalRateChange(float oldRate, float newRate)
         {
             Logger.Debug("Rate Change In Effect -------");
-            // Not used below; the loop works from stateTables.
-            LoadProfileEventType[] eventTypes = LoadProfileTypeManager.GetEventTypes();
             for (int i=0; i<stateTables.Length; i++)
             {
                 LoadEventStateTable stateTable = stateTables[i];
@@ -150,8 +148,7 @@ namespace TEDDataLogger.Data.LoadProfile
             {
                 String tick = DatabaseManager.DateTimeToTickString(DateTime.Now);
                 String name = EscapeSql(eventTypes[i].name);
-                String kw = "0";
-                String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "'," + kw + ", '" + tick + "',0);";
+                String query = "INSERT INTO LP_EVENT_HISTORY(name, kw, tick, currentRate) values ('" + name + "',0, '" + tick + "',0);";
                 DatabaseManager dbm = DatabaseManager.GetInstance();
                 dbm.ExecuteQuery(query);
                 stateTables[i] = new LoadEventStateTable(eventTypes[i]);

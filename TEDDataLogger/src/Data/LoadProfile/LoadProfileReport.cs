@@ -59,8 +59,7 @@ namespace TEDDataLogger.Data.LoadProfile
 			}
 			string sql2 = "select kw from LP_EVENT_HISTORY where name='"+safeEventType+"' and tick='"+maxTick+"';";
 			DataTable table2 = db.ExecuteQuery(sql2);
-			float result = (float)table2.Rows[0]["kw"];
-			return result;
+			return (float)table2.Rows[0]["kw"];
 
 		}
 	}
