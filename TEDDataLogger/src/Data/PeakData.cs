@@ -253,7 +253,7 @@ namespace TEDDataLogger.Data
 		public string CO2Mtd;
 		public string CO2Proj;
 		public string CO2Avg;
-		public MonthHistoricalData[] PastMonthlyData= new MonthHistoricalData[12];
+		public MonthHistoricalData[] PastMonthlyData= new MonthHistoricalData[HistData.NUM_HISTORY_RECS];
 		public string LEDStatus;
 		public string BuzzerStatus;
 
@@ -359,11 +359,11 @@ namespace TEDDataLogger.Data
 			// Walks the 12-slot ring backwards from the slot before nextIndex, so the newest month
 			// comes first.
 			System.Collections.Generic.List<MonthHistoricalData> lstPastMonthlyData = new System.Collections.Generic.List<MonthHistoricalData>();
-			for (int i = 0; i < 12; i++)
+			for (int i = 0; i < HistData.NUM_HISTORY_RECS; i++)
 			{
 				nextIndex--;
 				if (nextIndex < 0)
-					nextIndex = 11; // assumed 12 months
+					nextIndex = HistData.NUM_HISTORY_RECS - 1;
 				MonthHistoricalData mhdata = new MonthHistoricalData();
 				mhdata.Dlr=ep.m_HistData.Mnth[nextIndex].Dlr.ToString();
 				mhdata.KwH=ep.m_HistData.Mnth[nextIndex].KwH.ToString();
